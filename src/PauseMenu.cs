@@ -1,0 +1,73 @@
+using UnityEngine;
+
+public class PauseMenu : MonoBehaviour
+{
+	public CanvasGroup pauseBlack;
+	static public bool paused = false;
+	static public string log = "";
+	/// <summary>
+	/// "%y" logs under the player's name. Above 1500 characters, the log is cut after the first
+	/// closing italic tag so the oldest lines go.
+	/// </summary>
+	public static void AddToLog(string s, string w = "")
+	{
+		if (w == "%y" && ThirdPersonController.main != null)
+		{
+			log += "\n\n<i>" + ThirdPersonController.main.entity.charName + ":</i>\n" + s;
+		}
+		else if (w != "")
+		{
+			log += "\n\n<i>" + w + ":</i>\n" + s;
+		}
+		else
+		{
+			log += "\n\n" + s;
+		}
+		if (log.Length > 1500)
+		{
+			int t = log.IndexOf("</i>");
+			if (t > 0)
+			{
+				log = log.Substring(t + 4);
+			}
+		}
+	}
+
+	bool wasPaused = false;
+
+	void Start()
+	{
+
+	}
+
+	void OnDestroy()
+	{
+	}
+
+	void Update()
+	{
+		if (paused)
+		{
+			pauseBlack.alpha = Mathf.Lerp(pauseBlack.alpha, 1f, Time.unscaledDeltaTime * 3f);
+
+			// Time scale and cursor change only on the frame paused flips, so other code can set
+			// them while the state holds.
+			if (!wasPaused)
+			{
+				Time.timeScale = 0f;
+				Cursor.lockState = CursorLockMode.None;
+			}
+		}
+		else
+		{
+			pauseBlack.alpha = Mathf.Lerp(pauseBlack.alpha, 0f, Time.unscaledDeltaTime * 3f);
+
+			if (wasPaused)
+			{
+				Time.timeScale = 1f;
+				Cursor.lockState = CursorLockMode.Locked;
+			}
+		}
+		wasPaused = paused;
+	}
+}
