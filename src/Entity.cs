@@ -301,6 +301,7 @@ public class Entity : MonoBehaviour
 
             // Stamina gains 1 each time the timer is at or below zero, then the timer resets to
             // 0.5 s.
+            staminaTime -= Time.deltaTime;
             if (staminaTime <= 0d)
             {
                 parameters.currentStamina++;

@@ -139,6 +139,7 @@ public class GlobalVariables : MonoBehaviour {
 
     public void SetLocalization(string loc) {
         localizzation = loc;
+        notTranslatedKeys = null;
         ReadTranslations();
     }
 

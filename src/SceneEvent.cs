@@ -602,7 +602,7 @@ public class SceneEvent : MonoBehaviour {
 				}
 
 			case types.quake :
-				completed = true;
+				scene.StartCoroutine(scene.Quake(this));
 				return;
 
 			case types.recover_healt:
@@ -1158,9 +1158,9 @@ public class SceneEvent : MonoBehaviour {
 		if (txt == null) {
 			return false;
 		}
-		// The split pattern tries "\r" before "\r\n", so CRLF files make an empty line between
-		// rows. Empty lines never overwrite text.
-		string[] lines = Regex.Split (txt.text, "\n|\r|\r\n");
+		// "\r\n" is tried first, so CRLF and LF files give the same rows. Empty lines never
+		// overwrite text.
+		string[] lines = Regex.Split (txt.text, "\r\n|\n|\r");
 		SceneEvent[] all = (SceneEvent[])Object.FindObjectsOfType (typeof(SceneEvent));
 		for (int li = 0; li < lines.Length; li++) {
 			for (int i = 0; i < all.Length; i++) {
@@ -1245,7 +1245,7 @@ public class SceneEvent : MonoBehaviour {
 			return;
 		}
 
-		string[] dialogs = Regex.Split(dialTxt.text, "\n|\r|\r\n");
+		string[] dialogs = Regex.Split(dialTxt.text, "\r\n|\n|\r");
 		// Path to output folder
         string path = Application.dataPath + "/Locale/" + SceneEvent.localization;
         UnityEngine.SceneManagement.Scene sce = UnityEngine.SceneManagement.SceneManager.GetActiveScene();
@@ -1274,8 +1274,7 @@ public class SceneEvent : MonoBehaviour {
 						speaker = ((Entity)all[i].actions[j].entity1).charName;
 					}
 					// The key is speaker plus text, lowercase, so repeated lines by the same
-					// speaker are written once. The key is recorded for every action, matching or
-					// not.
+					// speaker are written once. The key is recorded only where a line is written.
 					string chk = (speaker + dialogs[li]).ToLower().Trim();
 
 					if (!wroteDialogues.Contains(chk)) {
@@ -1287,6 +1286,7 @@ public class SceneEvent : MonoBehaviour {
 									// The printed number is 1-based, matching the voice clip names
 									// "Dub/.../index+1".
 									sw.WriteLine("• " + (li+1) + " (" + ((Entity)all[i].actions[j].entity1).charName + "): " + dialogs[li]);
+									wroteDialogues.Add(chk);
 								}
 							
 						}
@@ -1296,11 +1296,10 @@ public class SceneEvent : MonoBehaviour {
 							dialogs [li] = dialogs[li].Replace ("<br>", "\n");
 							if (dialogs [li] != null && dialogs [li] != "" && all[i].actions[j].entity1 is Entity) {
 								sw.WriteLine("• " + (li+1) + " (" + ((Entity)all[i].actions[j].entity1).charName + "): " + dialogs[li]);
+								wroteDialogues.Add(chk);
 							}
 							
 						}
-
-						wroteDialogues.Add(chk);
 					}
 				}
 			}

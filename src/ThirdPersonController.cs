@@ -196,6 +196,7 @@ public class ThirdPersonController : MovementController {
         }
 
         AutomaticCrouch(anim);
+        crouching = anim.GetBool("Crouching");
         
         var movement = Vector3.zero;
         

@@ -185,18 +185,11 @@ namespace UnityEngine
         }
     }
 
-    // The legacy Animation component: named clips and the one last played (it plays on: clips have no length here).
+    // The legacy Animation component: named clips; Play only says whether the clip is there.
     public class Animation : Behaviour
     {
         [SerializeField] private List<AnimationClip> clips = new List<AnimationClip>();
         [SerializeField] private List<string> clipNames = new List<string>();
-
-        private string playing;
-
-        public bool isPlaying
-        {
-            get { return playing != null; }
-        }
 
         public AnimationClip GetClip(string name)
         {
@@ -220,17 +213,7 @@ namespace UnityEngine
 
         public bool Play(string animation)
         {
-            if (GetClip(animation) == null)
-            {
-                return false;
-            }
-            playing = animation;
-            return true;
-        }
-
-        public bool IsPlaying(string name)
-        {
-            return playing != null && playing == name;
+            return GetClip(animation) != null;
         }
     }
 }

@@ -56,22 +56,12 @@ namespace UnityEngine.UI
 
     public struct Navigation
     {
-        public enum Mode
-        {
-            None = 0,
-            Horizontal = 1,
-            Vertical = 2,
-            Automatic = 3,
-            Explicit = 4
-        }
-
-        public Mode mode { get; set; }
     }
 
     public class Selectable : Behaviour
     {
         [SerializeField] private bool m_Interactable = true;
-        [SerializeField] private Navigation m_Navigation = new Navigation { mode = Navigation.Mode.Automatic };
+        [SerializeField] private Navigation m_Navigation;
 
         public bool interactable
         {
