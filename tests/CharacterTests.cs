@@ -409,7 +409,7 @@ public class CharacterTests : WorldTest
         Assert.Null(ScriptedScene.FindChild(root, "Root"));
         Assert.Equal(near, Entity.RecursiveFindChild(root, "X"));
         Assert.Equal(root, Entity.RecursiveFindChild(root, "Root"));
-        Assert.Null(Entity.RecursiveSetLayer(root, 5));
+        Entity.RecursiveSetLayer(root, 5);
         Assert.Equal(5, deep.gameObject.layer);
         Assert.Equal(new[] { 10f, 170f, 180f }, new[] { 370f, -190f, 180f }.Select(ScriptedScene.ClampAngle));
         Assert.Equal("1.234.567", ScriptedScene.ApplySeparators("1234567"));

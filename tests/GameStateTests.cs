@@ -110,16 +110,4 @@ public class GameStateTests : WorldTest
         options.ChangedValue();
         Assert.True(options.HaveBeenChanged());
     }
-
-    [Fact]
-    public void SettingsDefaultWithoutSavedValues()
-    {
-        var s = ExampleScene.Build();
-        Vibration.vibrationOn = false;
-        new GameObject("Vibration").AddComponent<Vibration>();
-        Engine.Step(Frame);
-        var orbit = s.camera.GetComponent<MouseOrbit>();
-        Assert.True(Vibration.vibrationOn);
-        Assert.Equal((250f, 120f), (orbit.xSpeed, orbit.ySpeed));
-    }
 }

@@ -6,7 +6,7 @@ using UnityEngine.Audio;
 
 namespace UnityEngine
 {
-    // Samples are kept as floats in -1..1, interleaved by channel as Unity's GetData and SetData give them.
+    // Samples are kept as floats in -1..1, interleaved by channel as Unity's SetData gives them.
     public class AudioClip : Object
     {
         private float[] data;
@@ -65,21 +65,6 @@ namespace UnityEngine
             return true;
         }
 
-        // Reads from sample frame offsetSamples on, wrapping round to the start past the clip's end.
-        public bool GetData(float[] data, int offsetSamples)
-        {
-            if (data == null || this.data == null || this.data.Length == 0 || offsetSamples < 0)
-            {
-                return false;
-            }
-            int start = offsetSamples * channelCount;
-            for (int i = 0; i < data.Length; i++)
-            {
-                data[i] = this.data[(start + i) % this.data.Length];
-            }
-            return true;
-        }
-
         // One sample of one channel, for AudioSource; frame must be inside the clip.
         internal float Sample(int frame, int channel)
         {
@@ -121,11 +106,6 @@ namespace UnityEngine
                         return null;
                     }
                     int format = BitConverter.ToUInt16(bytes, body);
-                    if (format == 0xFFFE && size >= 26 && available >= 26)
-                    {
-                        // WAVE_FORMAT_EXTENSIBLE: the sub-format's first two bytes give the format.
-                        format = BitConverter.ToUInt16(bytes, body + 24);
-                    }
                     channels = BitConverter.ToUInt16(bytes, body + 2);
                     frequency = BitConverter.ToInt32(bytes, body + 4);
                     pcm16 = format == 1 && BitConverter.ToUInt16(bytes, body + 14) == 16;
@@ -238,11 +218,6 @@ namespace UnityEngine
         public float time
         {
             get { return position; }
-            set
-            {
-                float end = audioClip != null ? audioClip.length : 0f;
-                position = value < 0f ? 0f : (value > end ? end : value);
-            }
         }
 
         public bool isPlaying

@@ -5,7 +5,6 @@ namespace UnityEngine.Audio
 {
     public class AudioMixerGroup : Object
     {
-        public AudioMixer audioMixer { get; internal set; }
     }
 
     public class AudioMixer : Object
@@ -17,7 +16,6 @@ namespace UnityEngine.Audio
         {
             AudioMixerGroup group = new AudioMixerGroup();
             group.name = name;
-            group.audioMixer = this;
             groups.Add(group);
             return group;
         }

@@ -11,28 +11,12 @@ namespace UnityEngine.InputSystem
             m_Value = value;
         }
 
-        // A float from a float, double, int or bool (true = 1); any other type as it was given.
-        // A value of another type throws InvalidCastException.
+        // The value as it was given; a value of another type throws InvalidCastException.
         public T Get<T>() where T : struct
         {
             if (m_Value == null)
             {
                 return default(T);
-            }
-            if (typeof(T) == typeof(float))
-            {
-                if (m_Value is double d)
-                {
-                    return (T)(object)(float)d;
-                }
-                if (m_Value is int i)
-                {
-                    return (T)(object)(float)i;
-                }
-                if (m_Value is bool b)
-                {
-                    return (T)(object)(b ? 1f : 0f);
-                }
             }
             return (T)m_Value;
         }

@@ -257,17 +257,6 @@ namespace UnityEngine
             return v + t * q.w + Vector3.Cross(axis, t);
         }
 
-        // As documented for Unity: equal when the dot product is close to 1.
-        public static bool operator ==(Quaternion a, Quaternion b)
-        {
-            return Dot(a, b) > 1.0 - 1e-6;
-        }
-
-        public static bool operator !=(Quaternion a, Quaternion b)
-        {
-            return !(a == b);
-        }
-
         public bool Equals(Quaternion other)
         {
             return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w);
