@@ -1562,6 +1562,7 @@ public class SceneEvent : MonoBehaviour {
 
 		// intValue1 is the number of choices, 2 to 4. Slots beyond it are blanked.
 		selector.selectionsNumber = a.intValue1;
+		selector.selectedButton = 0;
 		selector.texts[0].text = a.tempString2;
 		selector.texts[1].text = a.tempString3;
 		selector.texts[2].text = "";

@@ -155,8 +155,9 @@ public class ThirdPersonController : MovementController {
                 }
             }
 
-            // Speed only changes within 0.15 s of touching ground, so it is kept through a jump.
-            if (currentTime - groundedTime < 0.15f)
+            // Speed only changes within 0.15 s of touching ground or while swimming, so it is kept
+            // through a jump.
+            if (currentTime - groundedTime < 0.15f || (entity != null && entity.swimming))
             {
                 moveSpeed = Mathf.Lerp(moveSpeed, gameInputManager.input.magnitude * speedMultiplier * groundedFixer, Time.deltaTime * 2 * reactivity);
             }

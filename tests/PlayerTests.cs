@@ -359,12 +359,19 @@ public class PlayerTests : WorldTest
     {
         var water = new GameObject("Water").AddComponent<WaterTrigger>();
         water.transform.position = new Vector3(0, 1, 12);
+        s.input.OnRun(new InputValue(1f));
         Move(0, 1, 3);
         Assert.True(s.hero.swimming);
         Assert.True(s.hero.GetComponent<Animator>().GetBool("Swimming"));
         Assert.Equal(1, water.height);
         Assert.Equal(1 - s.hero.swimHeight - 0.075f, Hero.y, 2);
         Assert.True(Hero.z > 3);
+        Engine.Run(1);
+        Assert.Equal(2, Speed, 1);
+        Move(0, 0, 2);
+        float z = Hero.z;
+        Engine.Run(1);
+        Assert.Equal(z, Hero.z, 1);
     }
 
     [Fact]

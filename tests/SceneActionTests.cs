@@ -70,7 +70,10 @@ public class SceneActionTests : WorldTest
     public void J5_Choice()
     {
         var answers = new SceneEvent[3];
-        for (int i = 0; i < 3; i++) answers[i] = AddEvent<SubEvent>("Answer" + i, Set(1, i + 1));
+        for (int i = 0; i < 2; i++) answers[i] = AddEvent<SubEvent>("Answer" + i, Set(1, i + 1));
+        var yes = AddEvent<SubEvent>("Yes", Set(2, 1));
+        answers[2] = AddEvent<SubEvent>("Answer2", Set(1, 3), new A(null) { type = T.show_decision, intValue1 = 2,
+            tempString1 = "Sure?", tempString2 = "Yes", tempString3 = "No", event1 = yes });
         AddEvent<SceneEvent>("E", new A(null) { type = T.show_decision, entity1 = s.ada, intValue1 = 3, tempString1 = "Which way?",
             tempString2 = "North", tempString3 = "East", tempString4 = "South", emotion2 = Emotion.types.Fear,
             event1 = answers[0], event2 = answers[1], event3 = answers[2] });
@@ -90,6 +93,11 @@ public class SceneActionTests : WorldTest
         Press();
         Engine.Run(1.2f);
         Assert.Equal(3, Var(1));
+        Engine.Run(1.5f);
+        Assert.Equal(0, selector.selectedButton);
+        Press();
+        Engine.Run(1.2f);
+        Assert.Equal(1, Var(2));
         Assert.True(s.input.isControllable);
         Assert.Equal(0f, selector.alpha);
     }
