@@ -890,9 +890,9 @@ public class Entity : MonoBehaviour
 
     public void GetAngry(Entity e, float probability)
     {
-        // The target is replaced only when e is null, e is already the target, or the roll reaches
-        // probability. Otherwise the current target is kept.
-        if (e == null || aimingEntity == e || Random.Range(0.0f, 1.0f) >= probability)
+        // The target is replaced only when e is null, e is already the target, or the roll falls
+        // below probability. Otherwise the current target is kept.
+        if (e == null || aimingEntity == e || Random.Range(0.0f, 1.0f) < probability)
         {
             aimingEntity = e;
         }

@@ -175,7 +175,7 @@ public class EyeRotation : MonoBehaviour {
         else
             mid.z = from.z - 360;
 
-        output = Vector3.Slerp(mid, to, time);
+        output = Vector3.Lerp(mid, to, time);
 
         return output;
 

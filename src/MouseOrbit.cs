@@ -219,7 +219,7 @@ public class MouseOrbit : MonoBehaviour
             cam.fieldOfView = Mathf.Lerp(cam.fieldOfView, newFov, Time.unscaledDeltaTime * 5f);
 		}
 
-		if ((isControllable == true || Application.isFocused) && !PauseMenu.paused)
+		if ((isControllable == true && Application.isFocused) && !PauseMenu.paused)
 		{
 			Cursor.lockState = CursorLockMode.Locked;
 		}
@@ -240,6 +240,7 @@ public class MouseOrbit : MonoBehaviour
 	{
 		rotation = Quaternion.Euler(nr.eulerAngles.x, nr.eulerAngles.y, 0f);
 		transform.rotation = rotation;
+		RecalculateXY(rotation.eulerAngles);
 	}
 
 	public void ForceRotation(float nx, float ny)

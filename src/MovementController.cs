@@ -142,7 +142,7 @@ public class MovementController : MonoBehaviour
 		bool crouching = false;
 		if (automaticCrouch)
 		{
-			if (!entity.fighting)
+			if (entity == null || !entity.fighting)
 			{
 				foreach (Collider col in Physics.OverlapSphere((transform.position + new Vector3(0f, 0.85f, 0f)), 0.33f, mask, QueryTriggerInteraction.Ignore))
 				{

@@ -7,7 +7,7 @@ public class PauseMenu : MonoBehaviour
 	static public string log = "";
 	/// <summary>
 	/// "%y" logs under the player's name. Above 1500 characters, the log is cut after the first
-	/// closing italic tag so the oldest lines go.
+	/// closing italic tag, or without one before its second entry, so the oldest lines go.
 	/// </summary>
 	public static void AddToLog(string s, string w = "")
 	{
@@ -29,6 +29,10 @@ public class PauseMenu : MonoBehaviour
 			if (t > 0)
 			{
 				log = log.Substring(t + 4);
+			}
+			else if (log.IndexOf("\n\n", 2) > 0)
+			{
+				log = log.Substring(log.IndexOf("\n\n", 2));
 			}
 		}
 	}

@@ -988,7 +988,7 @@ public class SceneEvent : MonoBehaviour {
 			// Line breaks are stored as "<br>" so each dialogue stays one line in the file.
 			// GetDialoguesText turns them back.
 			line = line.Replace("\n", "<br>").Replace("\r", "");
-			line.Trim();
+			line = line.Trim();
 			if (i > 0) {
 				fileDoc += "\n";
 			}
@@ -1607,7 +1607,7 @@ public class SceneEvent : MonoBehaviour {
 		if (voice != null) {
 
 
-			if(ent != null){
+			if(ent != null && ent.head != null){
 				voiceSource = ent.head.gameObject.AddComponent<AudioSource>();
 				voiceSource.clip = voice;
 				voiceSource.volume = 1;
@@ -2596,7 +2596,7 @@ public class SceneEvent : MonoBehaviour {
 				Quaternion rotation;
 				if ( actions[i].transform1 != null) {
 					position = actions[i].transform1.TransformPoint(actions[i].vector31);
-					rotation = actions[i].quaternion1 * actions[i].transform1.rotation;
+					rotation = actions[i].transform1.rotation * actions[i].quaternion1;
 				} else {
 					position = actions[i].vector31;
 					rotation = actions[i].quaternion1;

@@ -110,12 +110,12 @@ public class ThirdPersonController : MovementController {
             }
         }
 
-        if (gameInputManager.isControllable && gameInputManager == null) {
+        if (gameInputManager == null) {
             if (GameInputManager.main != null) {
                 gameInputManager = GameInputManager.main;
             }
             else {
-                gameInputManager.isControllable = false;    
+                return;
             }
          
         }
@@ -172,7 +172,7 @@ public class ThirdPersonController : MovementController {
 
             if (gameInputManager.isControllable && !PauseMenu.paused && 
                 (entity == null || !entity.forceShowSword) &&
-                entity.parameters.currentHP > 0) {
+                (entity == null || entity.parameters.currentHP > 0)) {
                 Time.timeScale = Mathf.Lerp(Time.timeScale, 1.0f, Time.unscaledDeltaTime * 9f);
             }
         }

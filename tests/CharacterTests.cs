@@ -120,10 +120,10 @@ public class CharacterTests : WorldTest
         var original = anim.runtimeAnimatorController = new RuntimeAnimatorController();
         var battle = s.ada.battleRealtimeAnimator = new RuntimeAnimatorController();
         Engine.Step(Frame);
-        s.ada.GetAngry(s.hero, 2f);
-        Assert.False(s.ada.IsAiming());
         s.ada.GetAngry(s.hero, 0f);
-        s.ada.GetAngry(s.ada, 2f);
+        Assert.False(s.ada.IsAiming());
+        s.ada.GetAngry(s.hero, 2f);
+        s.ada.GetAngry(s.ada, 0f);
         Assert.Equal(s.hero, s.ada.GetAimingEntity());
         s.ada.transform.rotation = Quaternion.identity;
         s.ada.protecting = true;

@@ -68,6 +68,18 @@ public class PlayerTests : WorldTest
     }
 
     [Fact]
+    public void PlayerWaitsForTheInputManagerAndNeedsNoEntity()
+    {
+        s.input.gameObject.SetActive(false);
+        Engine.Run(0.5f);
+        s.input.gameObject.SetActive(true);
+        s.player.entity = null;
+        s.player.automaticCrouch = true;
+        Move(0, 1, 1);
+        Assert.True(Hero.z > 1);
+    }
+
+    [Fact]
     public void SteepSlideGroundPushesThePlayerBack()
     {
         var slope = ExampleScene.AddBox("Slope", new Vector3(4, 0, 0), new Vector3(4, 1, 4));
@@ -119,6 +131,10 @@ public class PlayerTests : WorldTest
         s.input.OnLook(new InputValue(new Vector2(0, 1)));
         Engine.Run(2);
         Assert.Equal(-30, orbit.GetRotation().x, 3);
+
+        orbit.isControllable = false;
+        Engine.Step(Frame);
+        Assert.Equal(CursorLockMode.None, Cursor.lockState);
     }
 
     [Fact]
@@ -149,6 +165,9 @@ public class PlayerTests : WorldTest
         Engine.Step(Frame);
         orbit.ForceRotation(20, 90);
         Near(new Vector3(20, 90, 0), s.camera.transform.eulerAngles);
+        orbit.ForceRotation(Quaternion.Euler(30, 45, 0));
+        Engine.Run(0.5f);
+        Near(new Vector3(30, 45, 0), s.camera.transform.eulerAngles, 0.1f);
 
         orbit.RecalculateXY(new Vector3(350, 270, 0));
         Near(new Vector2(-10, -90), orbit.GetRotation());
@@ -250,6 +269,12 @@ public class PlayerTests : WorldTest
         Assert.InRange(PauseMenu.log.Length, 1450, 1600);
         Assert.DoesNotContain("Hello", PauseMenu.log);
         Assert.EndsWith("<i>Ada:</i>\n" + new string('x', 50), PauseMenu.log);
+        for (int i = 0; i < 60; i++)
+        {
+            PauseMenu.AddToLog(new string('y', 50));
+        }
+        Assert.InRange(PauseMenu.log.Length, 1450, 1600);
+        Assert.DoesNotContain("x", PauseMenu.log);
     }
 
     [Fact]

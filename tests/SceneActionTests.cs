@@ -456,6 +456,11 @@ public class SceneActionTests : WorldTest
         Engine.Run(0.8f);
         Assert.True(shot == null);
         Assert.True(Txt("UIDialogue/Text").color.a <= 0);
+
+        s.ada.head = null;
+        AddEvent<SceneEvent>("Q", new A(null) { type = T.show_decision, entity1 = s.ada, intValue1 = 2, intValue2 = 1, tempString1 = "Go?" });
+        Engine.Run(3 * Frame);
+        Assert.Equal("2", GameObject.Find("One shot audio").GetComponent<AudioSource>().clip.name);
     }
 
     [Fact]
