@@ -119,8 +119,8 @@ public class Entity : MonoBehaviour
     int currentOutfitIndex = -1;
     Avatar originalAvatar;
 
-    Vector3 orignalSwordBackPosition;
-    Quaternion orignalSwordBackRotation;
+    Vector3 originalSwordBackPosition;
+    Quaternion originalSwordBackRotation;
 
     [Header("Other fields")]
     public Texture2D icon;
@@ -180,7 +180,7 @@ public class Entity : MonoBehaviour
     Entity attackingEntity;
 
     Vector3 currentMotion = Vector3.zero;
-    Quaternion ahb;
+    Quaternion smoothedHeadRotation;
 
     Vector2 trueRandomMotion = Vector2.zero;
     Vector2 randomMotion = Vector2.zero;
@@ -317,11 +317,8 @@ public class Entity : MonoBehaviour
                 collider.enabled = false;
             }
 
-            Vector3 velDirection = Vector3.zero;
-            velDirection = battleMotion;
-
             // Motion eases toward battleMotion at rate 7 per second instead of jumping to it.
-            currentMotion = Vector3.Lerp(currentMotion, velDirection, Time.deltaTime * 7f);
+            currentMotion = Vector3.Lerp(currentMotion, battleMotion, Time.deltaTime * 7f);
             // The character turns to face its movement only above speed 0.2. Below that it turns
             // toward its target, so it does not spin while nearly still.
             if (currentMotion.magnitude > 0.2)
@@ -462,25 +459,25 @@ public class Entity : MonoBehaviour
             // head is posed. It is applied first and then read back as localRotation for
             // smoothing.
             head.rotation = Quaternion.Euler(Quaternion.LookRotation(targetDirection, head.parent.up).eulerAngles + new Vector3(34, 0, 0));
-            // ahb carries the smoothed head pose across frames. The animator rewrites the head
-            // every frame, so blending from the previous ahb is what keeps the motion smooth.
-            // lookFactor scales the rate, so a new target starts from no blending.
-            ahb = Quaternion.Slerp(ahb, head.localRotation, Time.deltaTime * 5f * lookFactor);
-            head.localRotation = ahb;
+            // smoothedHeadRotation carries the smoothed head pose across frames. The animator
+            // rewrites the head every frame, so blending from the previous pose is what keeps the
+            // motion smooth. lookFactor scales the rate, so a new target starts from no blending.
+            smoothedHeadRotation = Quaternion.Slerp(smoothedHeadRotation, head.localRotation, Time.deltaTime * 5f * lookFactor);
+            head.localRotation = smoothedHeadRotation;
         }
         else if (head != null)
         {
             if (animator != null && animator.enabled)
             {
-                ahb = Quaternion.Slerp(ahb, head.localRotation, Time.deltaTime * 5f * lookFactor);
+                smoothedHeadRotation = Quaternion.Slerp(smoothedHeadRotation, head.localRotation, Time.deltaTime * 5f * lookFactor);
             }
             else
             {
                 // Without a running animator the head eases back to the rotation captured at
                 // Start.
-                ahb = Quaternion.Slerp(ahb, startHeadRotation, Time.deltaTime * 5f * lookFactor);
+                smoothedHeadRotation = Quaternion.Slerp(smoothedHeadRotation, startHeadRotation, Time.deltaTime * 5f * lookFactor);
             }
-            head.localRotation = ahb;
+            head.localRotation = smoothedHeadRotation;
         }
 
         if (chest != null)
@@ -978,7 +975,7 @@ public class Entity : MonoBehaviour
             // level 10 to 11 gives 1 / (100 - 11) ≈ 0.0112, so a stat at 20 with a maxed value of
             // 120 lerps to 21.12 and rounds to 21. Skipping levels raises the numerator, so one
             // call from 10 to 50 gives 40 / 50 = 0.8.
-            progress = (float)(toLevel - parameters.level) * 1f / (float)(maxLevel - toLevel);
+            progress = (toLevel - parameters.level) / (float)(maxLevel - toLevel);
         }
         else if (toLevel == maxLevel)
         {
