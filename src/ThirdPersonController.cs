@@ -40,7 +40,7 @@ public class ThirdPersonController : MovementController {
     private float gravity = 9.8f;
 
     private float groundedTime = -1f;
-    private float time2 = 1;
+    private float footstepTime = 1;
 
     private int lastFootstep = -1;
 
@@ -91,7 +91,7 @@ public class ThirdPersonController : MovementController {
 
     void Update() {
 
-        time2 = time2 + Time.deltaTime;
+        footstepTime = footstepTime + Time.deltaTime;
 
         currentTime += Time.deltaTime;
 
@@ -271,8 +271,7 @@ public class ThirdPersonController : MovementController {
 
         Vector3 targetDirection = Vector3.zero;
         if (gameInputManager.input.magnitude > 0.1f && gameInputManager.isControllable) {
-            var multiplier = 1f;
-            targetDirection = gameInputManager.input.x * multiplier * right + gameInputManager.input.y * forward;
+            targetDirection = gameInputManager.input.x * right + gameInputManager.input.y * forward;
             // On the ground the direction is instant; in the air it eases in at rate 3.
             if (currentTime - groundedTime < 0.15f) {
                 moveDirection = targetDirection;
@@ -341,7 +340,7 @@ public class ThirdPersonController : MovementController {
 
     public void PlayFootstep(bool forcePlay) {
         if (entity != null && entity.swimming) {
-            if (time2 > 0.15f && waterSwimmingSound != null) {
+            if (footstepTime > 0.15f && waterSwimmingSound != null) {
                 // Swim sounds still require at least one footstep clip to be assigned.
                 if (soundFootstep.Length > 0) {
                     var source = ScriptedScene.PlayClipAtPoint(waterSwimmingSound,
@@ -350,10 +349,10 @@ public class ThirdPersonController : MovementController {
                     source.pitch = UnityEngine.Random.Range(0.9f, 1.1f);
                 }
                 
-                time2 = 0;
+                footstepTime = 0;
             }
         }
-        else if (forcePlay || (time2 > 0.15f && (moveSpeed > 0.1f || entity == null || entity.fighting) &&
+        else if (forcePlay || (footstepTime > 0.15f && (moveSpeed > 0.1f || entity == null || entity.fighting) &&
                                soundFootstep.Length > 0)) {
             var selected = lastFootstep;
             if (soundFootstep.Length > 1) {
@@ -379,7 +378,7 @@ public class ThirdPersonController : MovementController {
                 source.maxDistance = 10f;
             }
             lastFootstep = selected;
-            time2 = 0;
+            footstepTime = 0;
         }
     }
 
