@@ -8,8 +8,8 @@ public class ChoiceSelector : MonoBehaviour
     public Image[] images;
     public Text[] texts;
     private RectTransform selectorTransform;
-    private Vector2 input1;
-    private Vector2 input2;
+    private Vector2 menuInput;
+    private Vector2 moveInput;
 
     public int selectionsNumber = 4;
 
@@ -29,14 +29,14 @@ public class ChoiceSelector : MonoBehaviour
         alpha = 0.0f;
     }
 
-    public void UpdateInput1(Vector2 i)
+    public void UpdateMenuInput(Vector2 i)
     {
-        input1 = i;
+        menuInput = i;
     }
 
-    public void UpdateInput2(Vector2 i)
+    public void UpdateMoveInput(Vector2 i)
     {
-        input2 = i;
+        moveInput = i;
     }
 
     float time;
@@ -45,7 +45,7 @@ public class ChoiceSelector : MonoBehaviour
 
         // The two sources are summed, and Y is negated so pushing the stick down gives a positive
         // y and moves to the next answer.
-        Vector2 input = new Vector2(input1.x + input2.x, (input1.y + input2.y) * -1);
+        Vector2 input = new Vector2(menuInput.x + moveInput.x, (menuInput.y + moveInput.y) * -1);
 
         if (input.magnitude > 0.3 && alpha > 0.9f)
         {

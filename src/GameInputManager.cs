@@ -72,7 +72,7 @@ public class GameInputManager : MonoBehaviour {
             if (input.magnitude > 1)
                 input = input.normalized;
             if (UIObjectsContainer.main != null)
-                UIObjectsContainer.main.ChoiceSelector.UpdateInput2(input);
+                UIObjectsContainer.main.ChoiceSelector.UpdateMoveInput(input);
         } else
             input = Vector2.zero;
     }
@@ -82,7 +82,7 @@ public class GameInputManager : MonoBehaviour {
         if (input.magnitude > 1)
             input = input.normalized;
         if (UIObjectsContainer.main != null)
-            UIObjectsContainer.main.ChoiceSelector.UpdateInput1(input);
+            UIObjectsContainer.main.ChoiceSelector.UpdateMenuInput(input);
     }
 
     public void OnRun(InputValue value) {
