@@ -5,8 +5,8 @@ public class MouthMovement : MonoBehaviour
 	public Transform head;
 
 	Vector3 startRotation;
-	float val = 0;
-	float lVal = 0;
+	float jawAngle = 0;
+	float widthFactor = 0;
 	float moving = 0;
 
 	public void Start()
@@ -35,10 +35,10 @@ public class MouthMovement : MonoBehaviour
 			{
 				volume = 0.033f;
 			}
-			val = Mathf.Lerp(val, volume * 333f, Time.deltaTime * 5f);
-			lVal = Mathf.Lerp(lVal, Random.Range(-0.5f, 1f), Time.deltaTime * 4f);
-			transform.localEulerAngles = startRotation - new Vector3(val, 0f, 0f);
-			transform.localScale = new Vector3(1f - (val / 18f * lVal), transform.localScale.y, transform.localScale.z);
+			jawAngle = Mathf.Lerp(jawAngle, volume * 333f, Time.deltaTime * 5f);
+			widthFactor = Mathf.Lerp(widthFactor, Random.Range(-0.5f, 1f), Time.deltaTime * 4f);
+			transform.localEulerAngles = startRotation - new Vector3(jawAngle, 0f, 0f);
+			transform.localScale = new Vector3(1f - (jawAngle / 18f * widthFactor), transform.localScale.y, transform.localScale.z);
 		}
 		else
 		{
