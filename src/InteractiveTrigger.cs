@@ -95,7 +95,7 @@ public class InteractiveTrigger : SceneEvent {
 
     private void OnDrawGizmosSelected() {
         Color gc = Gizmos.color;
-        DrawDefaultGizmoz();
+        DrawDefaultGizmos();
         Gizmos.color = new Color(0, 0.25f, 1);
         Gizmos.DrawWireSphere(transform.position + activationOffset, activationDistance);
         Gizmos.color = gc;

@@ -574,9 +574,9 @@ public class SceneEvent : MonoBehaviour {
 					}
 					ent.battleMotion = Vector3.zero;
 					
-					ThirdPersonController humad = ent.GetComponent<ThirdPersonController>();
-					if(humad != null){
-						humad.Stop();
+					ThirdPersonController thirdPersonController = ent.GetComponent<ThirdPersonController>();
+					if(thirdPersonController != null){
+						thirdPersonController.Stop();
 					}
 
 					Transform ltrans = ent.transform;
@@ -625,8 +625,8 @@ public class SceneEvent : MonoBehaviour {
 				return;
 
 			case types.enable_component:
-				MonoBehaviour obje = (MonoBehaviour)entity1;
-				obje.enabled = boolValue1;
+				MonoBehaviour component = (MonoBehaviour)entity1;
+				component.enabled = boolValue1;
 				completed = true;
 				return;
 
@@ -958,7 +958,7 @@ public class SceneEvent : MonoBehaviour {
 		}
 		SceneEvent[] all = (SceneEvent[])Object.FindObjectsOfType (typeof(SceneEvent));
 		int maxDialogIndex = 0;
-		int the = -1;
+		int lastModifiedIndex = -1;
 		// Dialogue index is the line number in the file, so indices must stay below 99999.
 		string[] lines = new string[99999];
 		for (int i = 0; i < all.Length; i++) {
@@ -969,12 +969,12 @@ public class SceneEvent : MonoBehaviour {
 					maxDialogIndex = UpdateAction(all, lines, maxDialogIndex, i, j);
 				}
 			} else {
-				the = i;
+				lastModifiedIndex = i;
 			}
 		}
-		if (lastModified != null && the >= 0) {
-			for (int j = 0; j < all[the].actions.Count; j++) {
-				maxDialogIndex = UpdateAction(all, lines, maxDialogIndex, the, j);
+		if (lastModified != null && lastModifiedIndex >= 0) {
+			for (int j = 0; j < all[lastModifiedIndex].actions.Count; j++) {
+				maxDialogIndex = UpdateAction(all, lines, maxDialogIndex, lastModifiedIndex, j);
 			}
 		}
 		string fileDoc = "";
@@ -1983,10 +1983,10 @@ public class SceneEvent : MonoBehaviour {
 					oldAnimator = overrideController.runtimeAnimatorController;
 				}
 				
-				AnimatorOverrideController anime = new AnimatorOverrideController();
-				anime.runtimeAnimatorController = oldAnimator;
-				anime["CustomAnimation"] = turn;
-				animator.runtimeAnimatorController = anime;
+				AnimatorOverrideController customAnimationController = new AnimatorOverrideController();
+				customAnimationController.runtimeAnimatorController = oldAnimator;
+				customAnimationController["CustomAnimation"] = turn;
+				animator.runtimeAnimatorController = customAnimationController;
 				animator.CrossFadeInFixedTime("CustomAnimation",0.2f);
 			}
 		}
@@ -2066,7 +2066,7 @@ public class SceneEvent : MonoBehaviour {
 			}
 
 			if(controller != null){
-				Vector3 aux = (((newPos - ((Entity)a.entity1).transform.position))) * inc;
+				Vector3 aux = (newPos - ent.transform.position) * inc;
 				if(!a.boolValue1){
 					// The strong downward push keeps a CharacterController on the ground during
 					// flat moves.
@@ -2143,10 +2143,10 @@ public class SceneEvent : MonoBehaviour {
 					oldAnimator = overrideController.runtimeAnimatorController;
 				}
 				
-				AnimatorOverrideController anime = new AnimatorOverrideController();
-				anime.runtimeAnimatorController = oldAnimator;
-				anime["CustomAnimation"] = turn;
-				animator.runtimeAnimatorController = anime;
+				AnimatorOverrideController customAnimationController = new AnimatorOverrideController();
+				customAnimationController.runtimeAnimatorController = oldAnimator;
+				customAnimationController["CustomAnimation"] = turn;
+				animator.runtimeAnimatorController = customAnimationController;
 				animator.CrossFadeInFixedTime("CustomAnimation",0.2f);
 			}
 		}
@@ -2202,18 +2202,18 @@ public class SceneEvent : MonoBehaviour {
 				oldAnimator = overrideController.runtimeAnimatorController;
 			}
 
-			AnimatorOverrideController anime = new AnimatorOverrideController();
-			anime.runtimeAnimatorController = oldAnimator;
-			anime["CustomAnimation"] = a.animation1;
-			animator.runtimeAnimatorController = anime;
+			AnimatorOverrideController customAnimationController = new AnimatorOverrideController();
+			customAnimationController.runtimeAnimatorController = oldAnimator;
+			customAnimationController["CustomAnimation"] = a.animation1;
+			animator.runtimeAnimatorController = customAnimationController;
 
-			float temp = a.floatValue2;
+			float fadeTime = a.floatValue2;
 			// The crossfade is at least 0.004 s, so a zero or negative time still blends.
-			if(temp < 0.004){
-				temp = 0.004f;
+			if(fadeTime < 0.004){
+				fadeTime = 0.004f;
 			}
 
-			animator.CrossFadeInFixedTime("CustomAnimation",temp);
+			animator.CrossFadeInFixedTime("CustomAnimation",fadeTime);
 			if(!a.boolValue1){
 				a.completed = true;
 			}
@@ -2221,8 +2221,8 @@ public class SceneEvent : MonoBehaviour {
 			if (a.floatValue1 > 0) {
 				yield return new WaitForSeconds (a.floatValue1);
 				if(animator != null){
-					animator.CrossFadeInFixedTime(ent.currentState.fullPathHash,temp);
-					yield return new WaitForSeconds(temp);
+					animator.CrossFadeInFixedTime(ent.currentState.fullPathHash,fadeTime);
+					yield return new WaitForSeconds(fadeTime);
 					AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
 					animator.runtimeAnimatorController = ent.originalRealtimeAnimator;
 					animator.Play(state.fullPathHash, 0, state.normalizedTime);
@@ -2251,17 +2251,17 @@ public class SceneEvent : MonoBehaviour {
 	//*1 - This one stop an animation which player an entity */
 	IEnumerator StopAnimation (Action a) {
 		Entity ent = (Entity)a.entity1;
-		float tt = a.floatValue1;
-		if(tt < 0.004){
-			tt = 0.004f;
+		float fadeTime = a.floatValue1;
+		if(fadeTime < 0.004){
+			fadeTime = 0.004f;
 		}
 
 		Animator animator = ent.GetComponent<Animator>();
 		if (animator != null) {
 
 
-			animator.CrossFadeInFixedTime(ent.currentState.fullPathHash,tt);
-			yield return new WaitForSeconds(tt);
+			animator.CrossFadeInFixedTime(ent.currentState.fullPathHash,fadeTime);
+			yield return new WaitForSeconds(fadeTime);
 			AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
 			animator.runtimeAnimatorController = ent.originalRealtimeAnimator;
 			animator.Play(state.fullPathHash, 0, state.normalizedTime);
@@ -2276,19 +2276,19 @@ public class SceneEvent : MonoBehaviour {
 		GameObject top = UIObjectsContainer.main.LetterboxTopBlack;
 		GameObject bottom = UIObjectsContainer.main.LetterboxBottomBlack;
 		
-		RectTransform tbt = top.GetComponent<RectTransform> ();
-		RectTransform bbt = bottom.GetComponent<RectTransform> ();
+		RectTransform topTransform = top.GetComponent<RectTransform> ();
+		RectTransform bottomTransform = bottom.GetComponent<RectTransform> ();
 		
 		a.completed = true;
 		float t = 0;
 		while (t < 1) {
 			t += Time.deltaTime;
-			tbt.localScale = new Vector3 (1, Mathf.Lerp (tbt.localScale.y, 1, Time.deltaTime * 5), 1);
-			bbt.localScale = tbt.localScale;
+			topTransform.localScale = new Vector3 (1, Mathf.Lerp (topTransform.localScale.y, 1, Time.deltaTime * 5), 1);
+			bottomTransform.localScale = topTransform.localScale;
 			yield return null;
 		}
-		tbt.localScale = new Vector3 (1, 1, 1);
-		bbt.localScale = tbt.localScale;
+		topTransform.localScale = new Vector3 (1, 1, 1);
+		bottomTransform.localScale = topTransform.localScale;
 		yield break;
 	}
 
@@ -2297,18 +2297,18 @@ public class SceneEvent : MonoBehaviour {
 		ScriptedScene.CheckForCanvas ();
 		GameObject top = UIObjectsContainer.main.LetterboxTopBlack;
 		GameObject bottom = UIObjectsContainer.main.LetterboxBottomBlack;
-		RectTransform tbt = top.GetComponent<RectTransform> ();
-		RectTransform bbt = bottom.GetComponent<RectTransform> ();
+		RectTransform topTransform = top.GetComponent<RectTransform> ();
+		RectTransform bottomTransform = bottom.GetComponent<RectTransform> ();
 		a.completed = true;
 		float t = 0;
 		while (t < 1) {
 			t += Time.deltaTime;
-			tbt.localScale = new Vector3 (1, Mathf.Lerp (tbt.localScale.y, 0, Time.deltaTime * 5), 1);
-			bbt.localScale = tbt.localScale;
+			topTransform.localScale = new Vector3 (1, Mathf.Lerp (topTransform.localScale.y, 0, Time.deltaTime * 5), 1);
+			bottomTransform.localScale = topTransform.localScale;
 			yield return null;
 		}
-		tbt.localScale = new Vector3 (1, 0, 1);
-		bbt.localScale = tbt.localScale;
+		topTransform.localScale = new Vector3 (1, 0, 1);
+		bottomTransform.localScale = topTransform.localScale;
 		yield break;
 	}
 
@@ -2518,11 +2518,11 @@ public class SceneEvent : MonoBehaviour {
 	}
 
 	void OnDrawGizmosSelected () {
-		this.DrawDefaultGizmoz ();
+		this.DrawDefaultGizmos ();
 	}
 
 	// Draw gizmos for editor
-	public void DrawDefaultGizmoz () {
+	public void DrawDefaultGizmos () {
 		int i = 0;
 		Color backupCol = Gizmos.color;
 
