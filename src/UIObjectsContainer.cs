@@ -26,7 +26,7 @@ public class UIObjectsContainer : MonoBehaviour
     public PauseMenu Pause;
     public GameObject Map;
     public static bool showFPS, hiddenCursor;
-    bool oldHiddenCurson;
+    bool oldHiddenCursor;
     InputActionReference lc, mc, rc;
     public Gradient fpsColor;
     public RawImage StartupFade;
@@ -88,7 +88,7 @@ public class UIObjectsContainer : MonoBehaviour
 
         // Runs only when the setting changes; the original click actions are cached the first
         // time, so nulling them out can be undone.
-        if (hiddenCursor != oldHiddenCurson)
+        if (hiddenCursor != oldHiddenCursor)
         {
             if (lc == null) lc = input.leftClick;
             if (mc == null) mc = input.middleClick;
@@ -106,7 +106,7 @@ public class UIObjectsContainer : MonoBehaviour
                 input.middleClick = mc;
                 input.rightClick = rc;
             }
-            oldHiddenCurson = hiddenCursor;
+            oldHiddenCursor = hiddenCursor;
         }
 
         // The party is rebuilt every frame while it is null or empty, so an empty party costs a
@@ -275,14 +275,14 @@ public class UIObjectsContainer : MonoBehaviour
     {
         if (showFPS && fpsColor != null)
         {
-            // For example, a 0.016 s frame gives c = 62.5; the slow lerp smooths the readout, and
-            // a zero delta adds a zero sample instead of dividing by zero.
-            float fps = Time.unscaledDeltaTime, c = 0;
-            if (fps != 0)
+            // For example, a 0.016 s frame gives frameRate = 62.5; the slow lerp smooths the
+            // readout, and a zero delta adds a zero sample instead of dividing by zero.
+            float frameTime = Time.unscaledDeltaTime, frameRate = 0;
+            if (frameTime != 0)
             {
-                c = 1 / fps;
+                frameRate = 1 / frameTime;
             }
-            currentFPS = Mathf.Lerp(currentFPS, c, Time.unscaledDeltaTime * 0.5f);
+            currentFPS = Mathf.Lerp(currentFPS, frameRate, Time.unscaledDeltaTime * 0.5f);
             // The gradient is sampled at fps / 100, so 100 FPS or more uses its end colour.
             guiStyle.normal.textColor = fpsColor.Evaluate(currentFPS / 100);
             // The font scales with screen height from 13 px at 720 lines, e.g. 26 px at 1440.
@@ -404,13 +404,13 @@ public class UIObjectsContainer : MonoBehaviour
         // The popup is parented under this container; callers own the returned object.
         GameObject obj = GameObject.Instantiate(main.popupPrefab, main.transform);
 
-        UIMessage obj_uimessage = obj.GetComponent<UIMessage>();
+        UIMessage message = obj.GetComponent<UIMessage>();
 
-        if (obj_uimessage != null)
+        if (message != null)
         {
             // Only the title is translated and uppercased; the body text is used as given.
-            obj_uimessage.title = GlobalVariables.Translate(title).ToUpper();
-            obj_uimessage.text = text;
+            message.title = GlobalVariables.Translate(title).ToUpper();
+            message.text = text;
         }
 
         return obj;
