@@ -151,7 +151,6 @@ public class EyeRotation : MonoBehaviour {
     /// </summary>
     Vector3 RLerp(Vector3 from, Vector3 to, float time) {
 
-        Vector3 output = new Vector3(0, 0, 0);
         Vector3 mid = new Vector3(0, 0, 0);
 
         if (Mathf.Abs(from.x - to.x) <= 180)
@@ -175,9 +174,7 @@ public class EyeRotation : MonoBehaviour {
         else
             mid.z = from.z - 360;
 
-        output = Vector3.Lerp(mid, to, time);
-
-        return output;
+        return Vector3.Lerp(mid, to, time);
 
     }
 

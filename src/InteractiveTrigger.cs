@@ -128,7 +128,6 @@ public class InteractiveTrigger : SceneEvent {
     }
 
     private bool IsFacingSomeoneElse() {
-        bool result = false;
         for (int i = 0; i < interactors.Count; i++) {
             if (interactors[i] != null) {
                 // The lowest directionFactor wins. On ties both triggers count as facing someone
@@ -141,6 +140,6 @@ public class InteractiveTrigger : SceneEvent {
                 i--;
             }
         }
-        return result;
+        return false;
     }
 }

@@ -69,8 +69,7 @@ public class ScriptedScene : MonoBehaviour {
         }
         var go = new GameObject("One shot audio");
         go.transform.parent = par;
-        var pos = par.position;
-        go.transform.position = pos;
+        go.transform.position = par.position;
         var source = go.AddComponent<AudioSource>();
         source.clip = clip;
         source.minDistance = radius;
@@ -187,9 +186,6 @@ public class ScriptedScene : MonoBehaviour {
             var globalVariables = (GameObject)Instantiate(Resources.Load("StartGlobalVariables"));
             globalVariables.name = "GlobalVariables";
             DontDestroyOnLoad(globalVariables);
-            if (GlobalVariables.main != null) {
-                var game = GlobalVariables.main;
-            }
         }
     }
 
