@@ -9,26 +9,26 @@ public class PauseMenu : MonoBehaviour
 	/// "%y" logs under the player's name. Above 1500 characters, the log is cut after the first
 	/// closing italic tag, or without one before its second entry, so the oldest lines go.
 	/// </summary>
-	public static void AddToLog(string s, string w = "")
+	public static void AddToLog(string text, string speaker = "")
 	{
-		if (w == "%y" && ThirdPersonController.main != null)
+		if (speaker == "%y" && ThirdPersonController.main != null)
 		{
-			log += "\n\n<i>" + ThirdPersonController.main.entity.charName + ":</i>\n" + s;
+			log += "\n\n<i>" + ThirdPersonController.main.entity.charName + ":</i>\n" + text;
 		}
-		else if (w != "")
+		else if (speaker != "")
 		{
-			log += "\n\n<i>" + w + ":</i>\n" + s;
+			log += "\n\n<i>" + speaker + ":</i>\n" + text;
 		}
 		else
 		{
-			log += "\n\n" + s;
+			log += "\n\n" + text;
 		}
 		if (log.Length > 1500)
 		{
-			int t = log.IndexOf("</i>");
-			if (t > 0)
+			int tagIndex = log.IndexOf("</i>");
+			if (tagIndex > 0)
 			{
-				log = log.Substring(t + 4);
+				log = log.Substring(tagIndex + 4);
 			}
 			else if (log.IndexOf("\n\n", 2) > 0)
 			{
